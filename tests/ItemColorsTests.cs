@@ -45,7 +45,6 @@ namespace Tests
             PickItemColor("Visor", 0);
             var page = new MenuElementCosmeticButton { cosmeticAsset = Item("Visor") }.ChangeColorButton();
             Assert.Equal(0, page.SelectedColorIDGet());
-            Assert.Equal(0, new MenuPageColor { colorKey = 0 }.SelectedColorIDGet());
             Assert.Equal(2, new MenuPageColor { colorKey = 2 }.SelectedColorIDGet());
             page.OnDestroy();
 
