@@ -32,11 +32,11 @@ namespace Tests
             Assert.DoesNotContain(Lines(Colors), l => l.StartsWith("Cap="));
             Assert.Equal(2, ColorOf(Menu, "Cap"));
 
-            // Cap keeps the tab's colour as its own when Beanie joins it; Monocle can't be tinted.
+            // Worn items keep their tab's colour as their own when another joins the tab; Monocle can't be tinted.
             Game.CosmeticEquip(Item("Monocle"), false);
             Game.CosmeticEquip(Item("Beanie"), false);
-            Assert.Contains("Cap=2", Lines(Colors));
-            Assert.DoesNotContain(Lines(Colors), l => l.StartsWith("Beanie=") || l.StartsWith("Monocle="));
+            Game.CosmeticEquip(Item("Mask"), false);
+            Assert.Equal(new[] { "Cap=2", "Visor=1" }, Lines(Colors));
         }
 
         [Fact]
