@@ -14,7 +14,7 @@ namespace Tests
         {
             Assert.Contains("[Info   :MixAndMatchCosmetics] MixAndMatchCosmetics 1.1.1 loaded. Lobby tag: -MixAndMatch1.1",
                 Fixture.Log.ToString());
-            Assert.True(Fixture.Plugin.Config.Bind("General", "Enable mix and match", false, "").Value);
+            Assert.True(Setting("Enable mix and match").Value);
             Assert.False(Fixture.Plugin.Config.Bind("General", "Unlock all cosmetics", true, "").Value);
             Assert.Equal("MixAndMatchCosmetics.Callbacks", Assert.Single(PhotonNetwork.CallbackTargets).name);
             // MetaManager existed before the load and had not started: Hat and Face stack, the mesh-switch tab doesn't.
